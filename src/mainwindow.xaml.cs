@@ -280,7 +280,6 @@ namespace SRM_belvevo_V2
                             datastrings.Add(sr.ReadLine());
                             i++;
                         }
-                        MonitorMessage("Amount of data pairs: " + i.ToString());
                         int a = 0;
                         for (; a <= i - 1; a++)
                             if (datastrings[a] == "@xunit:")
@@ -329,6 +328,7 @@ namespace SRM_belvevo_V2
                                 j--;
                                 break;
                             }
+                        MonitorMessage("Amount of data pairs: " + (j - k + 1).ToString());
                         // (j - k) / 2 + 1 swaps meet in the middle. For five lines k..k+4 it swaps
                         // (k,k+4), (k+1,k+3) and the middle line with itself; for four lines it
                         // does two swaps.
@@ -909,7 +909,7 @@ namespace SRM_belvevo_V2
                     // grid index u.
                     for (int i = (int)(j - uvalue); i < (int)(j + uvalue); i++)
                     {
-                        integral = integral + Math.Abs(q[i]) + ((q[i + 1] - q[i]) / 2);
+                        integral = integral + Math.Abs(q[i]) + ((Math.Abs(q[i + 1]) - Math.Abs(q[i])) / 2);
                     }
                     integral = integral * notequidistant;
                     q_laser = new List<double>(q_laser) { integral }.ToArray();
