@@ -218,7 +218,7 @@ namespace SRM_belvevo_V2
             Mouse.OverrideCursor = Cursors.Wait;
 
             //Toggle button state:
-            INT_Button.IsEnabled = true;
+            INT_Button.IsEnabled = false;
 
             selectedSpectra.Clear();
             WriteLog("Selected spectra:");
@@ -265,6 +265,8 @@ namespace SRM_belvevo_V2
                     MessageBoxButton.OK, MessageBoxImage.Error);
                     Instruction("Keyword '@xunit:' entry missing!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
+                    Mouse.OverrideCursor = null;
+                    win.Close();
                     return;
                 }
                 if (x[0] == "1/cm")
@@ -358,6 +360,8 @@ namespace SRM_belvevo_V2
                     MessageBoxButton.OK, MessageBoxImage.Error);
                     Instruction("Keyword '@xunit' entry invalid!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
+                    Mouse.OverrideCursor = null;
+                    win.Close();
                     return;
                 }
             }
@@ -374,6 +378,8 @@ namespace SRM_belvevo_V2
                     MessageBoxButton.OK, MessageBoxImage.Error);
                     Instruction("Keyword '@yunit:' entry missing!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
+                    Mouse.OverrideCursor = null;
+                    win.Close();
                     return;
                 }
                 // Any "@yunit:" value other than "1" triggers normalization. Writing "1" back
@@ -512,6 +518,8 @@ namespace SRM_belvevo_V2
             }
 
 
+            minxs.Clear();
+            maxxs.Clear();
             foreach (Spectrum spec in spectra)
             {
 
@@ -544,6 +552,8 @@ namespace SRM_belvevo_V2
                         break;
                 }
 
+                Mouse.OverrideCursor = null;
+                win.Close();
                 return;
             }
 
@@ -617,15 +627,16 @@ namespace SRM_belvevo_V2
 
             MonitorMessage("Spectral Resolution for interpolation is set to " + nanostep.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm.");
 
-            // Snaps both ends onto multiples of the step. The lower end goes to the nearest
+            // Snaps both ends of the CSR found by 'Select' onto multiples of the step, so a new
+            // step starts again from the measured limits. The lower end goes to the nearest
             // multiple. The upper end goes to the nearest multiple minus one step, so it never
             // lies above the measured upper limit. With step 0.5, 450.3 becomes 450.5 and 699.8
             // becomes 699.5.
-            double common_lower_x_ = Math.Round(common_lower_x / nanostep);
+            double common_lower_x_ = Math.Round(minxs.Max() / nanostep);
 
             common_lower_x = common_lower_x_ * nanostep;
 
-            common_lower_x_ = Math.Round(common_upper_x / nanostep);
+            common_lower_x_ = Math.Round(maxxs.Min() / nanostep);
 
             common_upper_x = (common_lower_x_ - 1) * nanostep;
 
@@ -844,9 +855,11 @@ namespace SRM_belvevo_V2
             win.ShowDialog();
 
 
-            while (InterAction.GetLaserSemaphore() == false)
+            // Closed without a valid tuning range: nothing to calculate, the button stays enabled.
+            if (InterAction.GetLaserSemaphore() == false)
             {
-            };
+                return;
+            }
 
             InterAction.SetWaitText(" Calculating Q-functions ... ");
             Waiter win2 = new();
@@ -1004,8 +1017,10 @@ namespace SRM_belvevo_V2
             //Toggle button state:
             Filter_Button.IsEnabled = true;
 
-            while (InterAction.GetFilterSemaphore() == false)
+            // Closed without a valid filter parameter: nothing to calculate.
+            if (InterAction.GetFilterSemaphore() == false)
             {
+                return;
             }
             // try_P reads the filter from InterAction itself; this copy is only logged.
             double percentage = InterAction.GetFilter(); ;
@@ -1195,8 +1210,8 @@ namespace SRM_belvevo_V2
         }
 
         /// <summary>
-        /// The first click runs the automatic search and sets recenter; later clicks only redraw
-        /// the result with autocenter().
+        /// The first click runs the automatic search and, unless it fails, sets recenter; later
+        /// clicks only redraw the result with autocenter().
         /// </summary>
         private void Auto_Button_Click(object sender, EventArgs e)
         {
@@ -1238,7 +1253,9 @@ namespace SRM_belvevo_V2
                         _ = MessageBox.Show("Iterative process failed!\nThe calculated center wavelength is questionable.", "Spectral Range Manager", MessageBoxButton.OK, MessageBoxImage.Error);
                         Filter_Button.IsEnabled = true;
                         center();
-                        break;
+                        Mouse.OverrideCursor = null;
+                        win2.Close();
+                        return;
                     }
                 }
 
@@ -1269,7 +1286,9 @@ namespace SRM_belvevo_V2
                         _ = MessageBox.Show("Iterative process failed!\nThe calculated center wavelength is questionable.", "Spectral Range Manager", MessageBoxButton.OK, MessageBoxImage.Error);
                         Filter_Button.IsEnabled = true;
                         center();
-                        break;
+                        Mouse.OverrideCursor = null;
+                        win2.Close();
+                        return;
                     }
                 }
 
@@ -1289,8 +1308,7 @@ namespace SRM_belvevo_V2
                 Mouse.OverrideCursor = null;
                 win2.Close();
             }
-
-            if (recenter == true)
+            else if (recenter == true)
             {
                 autocenter();
             }
