@@ -1260,8 +1260,9 @@ namespace SRM_belvevo_V2
                 }
 
                 // With a single peak, steps back up one percent, never above the starting maximum,
-                // so the 0.1 % pass searches between the last two values.
-                if (howmanymax() == 1)
+                // so the 0.1 % pass searches between the last two values. A start at or below 1 %
+                // skips the 1 % pass, so Pint_y may still be empty and perc stays the maximum.
+                if (Pint_y.Length > 0 && howmanymax() == 1)
                 {
                     perc = perc + 1;
                     if (perc >= base_perc)
