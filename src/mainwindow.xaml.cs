@@ -310,8 +310,8 @@ namespace SRM_belvevo_V2
                             // 1/cm gives 500 nm. The result is rounded to six decimals before it
                             // is written back as text.
                             double exchanged = Math.Round(10000000.0 / xvalue, 6);
-                            string a_ = exchanged.ToString(CultureInfo.InvariantCulture);
-                            datastrings[a] = a_ + " " + xy[1];
+                            string x_ = exchanged.ToString(CultureInfo.InvariantCulture);
+                            datastrings[a] = x_ + " " + xy[1];
                             a++;
                         }
                         //Reverse direction:
@@ -632,22 +632,22 @@ namespace SRM_belvevo_V2
             // multiple. The upper end goes to the nearest multiple minus one step, so it never
             // lies above the measured upper limit. With step 0.5, 450.3 becomes 450.5 and 699.8
             // becomes 699.5.
-            double common_lower_x_ = Math.Round(minxs.Max() / nanostep);
+            double gridsteps = Math.Round(minxs.Max() / nanostep);
 
-            common_lower_x = common_lower_x_ * nanostep;
+            common_lower_x = gridsteps * nanostep;
 
-            common_lower_x_ = Math.Round(maxxs.Min() / nanostep);
+            gridsteps = Math.Round(maxxs.Min() / nanostep);
 
-            common_upper_x = (common_lower_x_ - 1) * nanostep;
+            common_upper_x = (gridsteps - 1) * nanostep;
 
             MonitorMessage("Common spectral range (CSR) for interpolation: "
                 + Math.Round(common_lower_x, 4).ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " to "
                 + Math.Round(common_upper_x, 4).ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm.");
 
             // Number of grid points including both ends: (699.5 - 450.5) / 0.5 + 1 = 499.
-            common_lower_x_ = (common_upper_x - common_lower_x) / nanostep + 1;
-            common_lower_x_ = (int)common_lower_x_;
-            arraysize = (int)common_lower_x_;
+            gridsteps = (common_upper_x - common_lower_x) / nanostep + 1;
+            gridsteps = (int)gridsteps;
+            arraysize = (int)gridsteps;
 
             firstrun = false;
             double step = InterAction.GetNanostep();
@@ -726,8 +726,8 @@ namespace SRM_belvevo_V2
 
             // Every interpolated spectrum lies on the same grid, so the first one's length sizes
             // the sum for all.
-            var pppppppp = spectra[0].GetInterpol_y();
-            for (int i = 0; i < pppppppp.Length; i++)
+            var y0 = spectra[0].GetInterpol_y();
+            for (int i = 0; i < y0.Length; i++)
             {
                 sumspectrum = new List<double>(sumspectrum) { 0 }.ToArray();
             }
@@ -772,9 +772,9 @@ namespace SRM_belvevo_V2
                 string[] splitted = s.Split("-");
                 int before = int.Parse(splitted[0]);
                 int after = int.Parse(splitted[1]);
-                string b = spectra[before].GetFileName();
-                string ename = spectra[after].GetFileName();
-                txtDifferences.Add(rank.ToString() + ") " + b + " - " + ename);
+                string beforename = spectra[before].GetFileName();
+                string aftername = spectra[after].GetFileName();
+                txtDifferences.Add(rank.ToString() + ") " + beforename + " - " + aftername);
                 rank++;
             }
 
@@ -889,9 +889,9 @@ namespace SRM_belvevo_V2
             // Half the tuning range in grid points, rounded up: 10 nm at 0.5 nm gives 10 points,
             // 10.2 nm gives 11. Rounding up keeps each window at least as wide as the tuning
             // range.
-            double something = laserbw / (2 * notequidistant);
-            double uvalue = Math.Round(something);//
-            double uindextest = something - uvalue;
+            double halfsteps = laserbw / (2 * notequidistant);
+            double uvalue = Math.Round(halfsteps);
+            double uindextest = halfsteps - uvalue;
             if (uindextest > 0) { uvalue = uvalue + 1; }
             index_reduced_lower = System.Convert.ToInt32(uvalue);
             double xlow = uvalue * notequidistant + common_lower_x;
@@ -910,8 +910,8 @@ namespace SRM_belvevo_V2
             {
                 // The number before ")" is the 1-based rank; rank - 1 is the index of the matching
                 // Difference.
-                int before = int.Parse(s.Split(")")[0]);
-                double[] q = differences[before - 1].GetDifference_y();
+                int rank = int.Parse(s.Split(")")[0]);
+                double[] q = differences[rank - 1].GetDifference_y();
                 double[] q_laser = [];
                 for (int j = index_reduced_lower; j < index_reduced_upper; j++)
                 {
@@ -1186,9 +1186,9 @@ namespace SRM_belvevo_V2
             //Integration over laser tuning range:
             double laserbw = InterAction.GetLaserBw();
             double nanostep = InterAction.GetNanostep();
-            double lsb = laserbw / (2 * nanostep);
-            double uvalue = Math.Round(lsb);
-            double uindextest = lsb - uvalue;
+            double halfsteps = laserbw / (2 * nanostep);
+            double uvalue = Math.Round(halfsteps);
+            double uindextest = halfsteps - uvalue;
             // The product has length - 2u values, and the second window leaves length - 4u. Pint_y
             // index j therefore belongs to grid index j + 2u.
             index_reduced_upper = product.Length - index_reduced_lower;
@@ -1899,7 +1899,7 @@ namespace SRM_belvevo_V2
 
                 // Forty characters, alternating dot and space, so every list entry has the same
                 // prefix width that CSR_Button_Click strips with Substring(42, ...).
-                char[] def = ['.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ',
+                char[] padded = ['.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ',
                     '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' ', '.', ' '];
 
                 // Names up to 40 characters are copied whole; longer ones are cut to 39, so the
@@ -1907,24 +1907,24 @@ namespace SRM_belvevo_V2
                 // up to 40 characters.
                 if (data[0].Length <= 40)
                 {
-                    data[0].CopyTo(0, def, 0, data[0].Length);
+                    data[0].CopyTo(0, padded, 0, data[0].Length);
                 }
                 else
                 {
-                    data[0].CopyTo(0, def, 0, 39);
+                    data[0].CopyTo(0, padded, 0, 39);
                 }
 
-                string def_ = "";
-                for (int j = 0; j < def.Length; j++)
+                string paddedname = "";
+                for (int j = 0; j < padded.Length; j++)
                 {
-                    def_ = def_ + def[j].ToString();
+                    paddedname = paddedname + padded[j].ToString();
                 }
                 int count = txtSpectra.Items.Count - 1;
                 if (count >= 0)
                 {
                     // Wraps the entry just added as "padded substance (file name)"; the closing
                     // ")" is the one character the later Substring drops.
-                    txtSpectra.Items[count] = def_ + " (" + txtSpectra.Items[count] + ")";
+                    txtSpectra.Items[count] = paddedname + " (" + txtSpectra.Items[count] + ")";
                 }
 
             }
@@ -1959,13 +1959,11 @@ namespace SRM_belvevo_V2
                 // A pair's threshold is its whole-range difference integral times the percentage:
                 // integral 20 at 50 % gives 10. Q values at or below it become 0.
                 double threshold = d.GetIntegral() * percent / 100;
-                string[] s_ = d.GetWhatDifference().Split("-");
                 // GetHashCode returns DifferenceId, the position of this pair in differences.
                 // qfunctions is built in the same order, so this number indexes the matching Q
                 // function.
-                int before_ = d.GetHashCode();
-                int before = int.Parse(s_[0]);
-                double[] q = qfunctions[before_].GetQFunction();
+                int position = d.GetHashCode();
+                double[] q = qfunctions[position].GetQFunction();
                 double[] q_th = [];
                 for (int j = 0; j < q.Length; j++)
                 {
@@ -1979,7 +1977,7 @@ namespace SRM_belvevo_V2
                     }
                 }
 
-                qfunctions[before_].SetThresholdFunction(q_th);
+                qfunctions[position].SetThresholdFunction(q_th);
 
                 // If one pair keeps no value above its threshold, the product over all pairs is
                 // zero everywhere, so the search stops early with "numb".
