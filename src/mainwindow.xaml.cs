@@ -877,7 +877,7 @@ namespace SRM_belvevo_V2
                 MonitorMessage("Diode laser tuning range was reduced to the maximum possible value according to CSR.");
             }
 
-            double notequidistant = InterAction.GetNanostep();
+            double nanostep = InterAction.GetNanostep();
 
             //Prepare a list with one index to one wavelength (for later plotting).
             double[] y0 = spectra[0].GetInterpol_y();
@@ -889,16 +889,16 @@ namespace SRM_belvevo_V2
             // Half the tuning range in grid points, rounded up: 10 nm at 0.5 nm gives 10 points,
             // 10.2 nm gives 11. Rounding up keeps each window at least as wide as the tuning
             // range.
-            double halfsteps = laserbw / (2 * notequidistant);
+            double halfsteps = laserbw / (2 * nanostep);
             double uvalue = Math.Round(halfsteps);
             double uindextest = halfsteps - uvalue;
             if (uindextest > 0) { uvalue = uvalue + 1; }
             index_reduced_lower = System.Convert.ToInt32(uvalue);
-            double xlow = uvalue * notequidistant + common_lower_x;
+            double xlow = uvalue * nanostep + common_lower_x;
             // Q values exist only for grid indices u .. length - u - 1, because each one needs u
             // points on both sides. This shortens the reduced range by u steps at each end.
             index_reduced_upper = y0.Length - index_reduced_lower;
-            double xhigh = common_upper_x - uvalue * notequidistant;
+            double xhigh = common_upper_x - uvalue * nanostep;
             var xlm1 = Math.Round(xlow, 4).ToString(CultureInfo.CreateSpecificCulture("en-GB"));
             var xup1 = Math.Round(xhigh, 4).ToString(CultureInfo.CreateSpecificCulture("en-GB"));
             MonitorMessage("Reduced common spectral range (RCSR) according to laser tuning range: " + xlm1 + " to " + xup1 + " nm.");
@@ -924,7 +924,7 @@ namespace SRM_belvevo_V2
                     {
                         integral = integral + Math.Abs(q[i]) + ((Math.Abs(q[i + 1]) - Math.Abs(q[i])) / 2);
                     }
-                    integral = integral * notequidistant;
+                    integral = integral * nanostep;
                     q_laser = new List<double>(q_laser) { integral }.ToArray();
                 }
                 //Storing qfunction data in list:
@@ -1352,12 +1352,12 @@ namespace SRM_belvevo_V2
             right_index = center_index + lasercount;
 
             // Pint_y indices map to wavelengths with the same 2u offset as the centre wavelength.
-            var span = Math.Round(common_lower_x + (left_index + 2 * index_reduced_lower) * nanostep, 4);
+            var lower = Math.Round(common_lower_x + (left_index + 2 * index_reduced_lower) * nanostep, 4);
             var center = Math.Round(common_lower_x + (center_index + 2 * index_reduced_lower) * nanostep, 4);
-            var width = Math.Round(common_lower_x + (right_index + 2 * index_reduced_lower) * nanostep, 4);
+            var upper = Math.Round(common_lower_x + (right_index + 2 * index_reduced_lower) * nanostep, 4);
 
             Instruction("Center: " + center.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm." +
-                "\nSpan: " + span.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " - " + width.ToString(CultureInfo.CreateSpecificCulture("en-GB")) +
+                "\nSpan: " + lower.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " - " + upper.ToString(CultureInfo.CreateSpecificCulture("en-GB")) +
                 " nm." + "\nShow zoomed spectra by selecting a spectrum fom the 'Selected spectra'-list.");
             txtSelected.UnselectAll();
             ShowZoomSpectrum();
@@ -1588,7 +1588,7 @@ namespace SRM_belvevo_V2
         private void ShowCenter()
         {
 
-            double notequidistant = InterAction.GetNanostep();
+            double nanostep = InterAction.GetNanostep();
 
             Polyline polyline = new()
             {
@@ -1597,8 +1597,8 @@ namespace SRM_belvevo_V2
 
             // Pint_y covers the grid shortened by 2u points at each end, so the curve is stretched
             // over that reduced range.
-            double xmin = common_lower_x + notequidistant * index_reduced_lower * 2;
-            double xmax = common_upper_x - notequidistant * index_reduced_lower * 2;
+            double xmin = common_lower_x + nanostep * index_reduced_lower * 2;
+            double xmax = common_upper_x - nanostep * index_reduced_lower * 2;
 
             double x = xmin;
             double ymax = Pint_y.Max();
@@ -1622,7 +1622,7 @@ namespace SRM_belvevo_V2
 
                 polyline.Points.Add(new(xp, yp));
 
-                x = x + notequidistant;
+                x = x + nanostep;
             }
 
             gCanvasPlot0.Children.Add(polyline);
@@ -1631,13 +1631,13 @@ namespace SRM_belvevo_V2
 
         private void ShowCenterLine(double centerwave)
         {
-            double notequidistant = InterAction.GetNanostep();
-            // xmax1 holds the left edge and xmin1 the right edge of the range shortened by 2u
-            // points at each end; the centre line is placed proportionally between them.
-            double xmax1 = common_lower_x + notequidistant * index_reduced_lower * 2;
-            double xmin1 = common_upper_x - notequidistant * index_reduced_lower * 2;
+            double nanostep = InterAction.GetNanostep();
+            // xmin and xmax are the edges of the range shortened by 2u points at each end; the
+            // centre line is placed proportionally between them.
+            double xmin = common_lower_x + nanostep * index_reduced_lower * 2;
+            double xmax = common_upper_x - nanostep * index_reduced_lower * 2;
 
-            double x = xmax1;
+            double x = xmin;
             Polyline polyline = new();
             {
                 polyline.Stroke = Brushes.Red;
@@ -1645,7 +1645,7 @@ namespace SRM_belvevo_V2
             }
             ;
 
-            double xp2 = (centerwave - x) * gCanvasPlot0.Width / (xmin1 - x);
+            double xp2 = (centerwave - x) * gCanvasPlot0.Width / (xmax - x);
             polyline.Points.Add(new(xp2, 0));
             polyline.Points.Add(new(xp2, 200));
 
@@ -1671,10 +1671,10 @@ namespace SRM_belvevo_V2
             int lasercount = (int)(laserbw / nanostep) / 2;//half of laser-tuning-range
 
             // The plot spans grid indices l + 2u .. r + 2u, which is 2 * lasercount + 1 points.
-            // xmax here holds the left edge of that window, so xp runs from 0 to the canvas width.
+            // xmin and xmax are the edges of that window, so xp runs from 0 to the canvas width.
             double x = common_lower_x + (l + 2 * index_reduced_lower) * nanostep;
-            double xx = common_lower_x + (r + 2 * index_reduced_lower) * nanostep;
-            double xmax = common_lower_x + (left_index + 2 * index_reduced_lower) * nanostep;
+            double xmax = common_lower_x + (r + 2 * index_reduced_lower) * nanostep;
+            double xmin = common_lower_x + (left_index + 2 * index_reduced_lower) * nanostep;
             double ymax = sumspectrum.Max();
             double ymin = sumspectrum.Min();
 
@@ -1682,7 +1682,7 @@ namespace SRM_belvevo_V2
             for (int i = l + 2 * index_reduced_lower; i <= r + 2 * index_reduced_lower; i++)
             {
 
-                double xp = ((x - xmax) * gCanvasPlot0.Width) / (xx - xmax);
+                double xp = ((x - xmin) * gCanvasPlot0.Width) / (xmax - xmin);
 
                 double yp_ = sumspectrum[i];
                 double yp = ((gCanvasPlot0.Height) - ((yp_ - ymin) * gCanvasPlot0.Height) / ymax);
@@ -1718,7 +1718,7 @@ namespace SRM_belvevo_V2
 
                         for (int i = l + 2 * index_reduced_lower; i <= r + 2 * index_reduced_lower; i++)
                         {
-                            double xp = ((x - xmax) * gCanvasPlot0.Width) / (xx - xmax);
+                            double xp = ((x - xmin) * gCanvasPlot0.Width) / (xmax - xmin);
                             double yp_ = y[i];
                             double yp = ((gCanvasPlot0.Height) - ((yp_ - ymin) * gCanvasPlot0.Height) / ymax);
                             polyline2.Points.Add(new(xp, yp));
