@@ -585,8 +585,8 @@ namespace SRM_belvevo_V2
             CSR_Button.IsEnabled = false;
             INT_Button.IsEnabled = true;
 
-            announcer!.Announcement = "Total progress: 25 %";
-            announcer!.Percentage = 25;
+            announcer.Announcement = "Total progress: 25 %";
+            announcer.Percentage = 25;
 
             Mouse.OverrideCursor = null;
             win.Close();
@@ -645,13 +645,10 @@ namespace SRM_belvevo_V2
                 + Math.Round(common_upper_x, 4).ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm.");
 
             // Number of grid points including both ends: (699.5 - 450.5) / 0.5 + 1 = 499.
-            gridsteps = (common_upper_x - common_lower_x) / nanostep + 1;
-            gridsteps = (int)gridsteps;
-            arraysize = (int)gridsteps;
+            arraysize = (int)((common_upper_x - common_lower_x) / nanostep + 1);
 
             firstrun = false;
-            double step = InterAction.GetNanostep();
-            WriteLog("Chosen spectral resolution for interpolation: " + step.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm");
+            WriteLog("Chosen spectral resolution for interpolation: " + nanostep.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + " nm");
 
             // Resolution change:
             txtSelected.Items.Clear();
@@ -696,22 +693,18 @@ namespace SRM_belvevo_V2
                         position_ = j;
                     }
                     double origin = yspecpoints_[j - 2];
-                    double a = m1;
-                    double b = m2;
-                    double c = m3;
-                    double d = m4;
                     double dx1 = xlow - xspecpoints[j - 2];
                     double dx2 = xlow - xspecpoints[j - 1];
                     double dx3 = xlow - xspecpoints[j];
                     double dx4 = xlow - xspecpoints[j + 1];
-                    m = origin + a * dx1 + b * dx1 * dx2 + c * dx1 * dx2 * dx3 + d * dx1 * dx2 * dx3 * dx4;
+                    m = origin + m1 * dx1 + m2 * dx1 * dx2 + m3 * dx1 * dx2 * dx3 + m4 * dx1 * dx2 * dx3 * dx4;
                     // Negative overshoot of the polynomial between points is cut to zero.
                     if (m < 0)
                     {
                         m = 0;
                     }
                     yspecpoints = new List<double>(yspecpoints) { m }.ToArray();
-                    xlow = xlow + step;
+                    xlow = xlow + nanostep;
                 }
                 spec.SetInterpol_y(yspecpoints);
                 txtSelected.Items.Add(spec.GetFileName());
@@ -830,8 +823,8 @@ namespace SRM_belvevo_V2
             ShowSumSpectrum();
 
             //Update progressbar:
-            announcer!.Announcement = "Total progress: 50 %";
-            announcer!.Percentage = 50;
+            announcer.Announcement = "Total progress: 50 %";
+            announcer.Percentage = 50;
 
             Mouse.OverrideCursor = null;
             win2.Close();
@@ -992,8 +985,8 @@ namespace SRM_belvevo_V2
             Auto_Button.IsEnabled = true;
 
             //Update progressbar:
-            announcer!.Announcement = "Total progress: 75 %";
-            announcer!.Percentage = 75;
+            announcer.Announcement = "Total progress: 75 %";
+            announcer.Percentage = 75;
 
             Mouse.OverrideCursor = null;
             win2.Close();
@@ -1023,7 +1016,7 @@ namespace SRM_belvevo_V2
                 return;
             }
             // try_P reads the filter from InterAction itself; this copy is only logged.
-            double percentage = InterAction.GetFilter(); ;
+            double percentage = InterAction.GetFilter();
 
             percentage = Math.Round(percentage, 4);
             WriteLog("Filter parameter: " + percentage.ToString(CultureInfo.CreateSpecificCulture("en-GB")) + "%");
@@ -1151,8 +1144,8 @@ namespace SRM_belvevo_V2
             WriteLog("Center wavelength = " + (centerpulsewave.ToString(CultureInfo.CreateSpecificCulture("en-GB"))) + " nm.");
 
             //Update progressbar:
-            announcer!.Announcement = "Total progress: 100 %";
-            announcer!.Percentage = 100;
+            announcer.Announcement = "Total progress: 100 %";
+            announcer.Percentage = 100;
 
         }
 
@@ -1226,7 +1219,7 @@ namespace SRM_belvevo_V2
 
                 WriteLog("Automatic iteration.");
 
-                double perc = InterAction.GetFilter(); ;
+                double perc = InterAction.GetFilter();
                 double base_perc = perc;
                 double perc_rounded = Math.Round(perc, 4);
 
@@ -1423,12 +1416,11 @@ namespace SRM_belvevo_V2
                         double[] y = spec.GetOriginal_y();
                         double steps = InterAction.GetNanostep();
                         double x_ = common_lower_x;
-                        double xx = common_upper_x;
                         double xmax = common_upper_x;
                         double xmin = common_lower_x;
                         double ymax = 0;
                         double ymin = 0;
-                        while (x_ <= xx)
+                        while (x_ <= xmax)
                         {
 
                             // Takes the first original point at or above the grid wavelength, so
@@ -1637,15 +1629,13 @@ namespace SRM_belvevo_V2
             double xmin = common_lower_x + nanostep * index_reduced_lower * 2;
             double xmax = common_upper_x - nanostep * index_reduced_lower * 2;
 
-            double x = xmin;
-            Polyline polyline = new();
+            Polyline polyline = new()
             {
-                polyline.Stroke = Brushes.Red;
-                polyline.StrokeThickness = 2;
-            }
-            ;
+                Stroke = Brushes.Red,
+                StrokeThickness = 2
+            };
 
-            double xp2 = (centerwave - x) * gCanvasPlot0.Width / (xmax - x);
+            double xp2 = (centerwave - xmin) * gCanvasPlot0.Width / (xmax - xmin);
             polyline.Points.Add(new(xp2, 0));
             polyline.Points.Add(new(xp2, 200));
 
