@@ -1637,7 +1637,7 @@ namespace SRM_belvevo_V2
 
             double xp2 = (centerwave - xmin) * gCanvasPlot0.Width / (xmax - xmin);
             polyline.Points.Add(new(xp2, 0));
-            polyline.Points.Add(new(xp2, 200));
+            polyline.Points.Add(new(xp2, gCanvasPlot0.Height));
 
             gCanvasPlot0.Children.Add(polyline);
 
@@ -1745,9 +1745,9 @@ namespace SRM_belvevo_V2
 
 
             // The window is symmetric about the centre index, so the centre wavelength sits at
-            // half the canvas width; 200 is the canvas height.
+            // half the canvas width; the line runs the full canvas height.
             polyline3.Points.Add(new((gCanvasPlot0.Width / 2), 0));
-            polyline3.Points.Add(new((gCanvasPlot0.Width / 2), 200));
+            polyline3.Points.Add(new((gCanvasPlot0.Width / 2), gCanvasPlot0.Height));
             gCanvasPlot0.Children.Add(polyline3);
 
         }
