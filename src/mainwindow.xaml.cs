@@ -155,11 +155,11 @@ namespace SRM_belvevo_V2
             if (InterAction.GetHelpSemaphore() == false)
             {
 
-                Help win3 = new()
+                Help help = new()
                 {
                     Owner = this
                 };
-                win3.Show();
+                help.Show();
                 InterAction.SetHelpSemaphore(true);
             }
         }
@@ -171,11 +171,11 @@ namespace SRM_belvevo_V2
             if (InterAction.GetAboutSemaphore() == false)
             {
 
-                About win2 = new()
+                About about = new()
                 {
                     Owner = this
                 };
-                win2.Show();
+                about.Show();
                 InterAction.SetAboutSemaphore(true);
             }
         }
@@ -213,8 +213,8 @@ namespace SRM_belvevo_V2
             firstrun = false;
 
             InterAction.SetWaitText(" Generating dynamic objects ... ");
-            Waiter win = new();
-            win.Show();
+            Waiter waiter = new();
+            waiter.Show();
             Mouse.OverrideCursor = Cursors.Wait;
 
             //Toggle button state:
@@ -266,7 +266,7 @@ namespace SRM_belvevo_V2
                     Instruction("Keyword '@xunit:' entry missing!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
                     Mouse.OverrideCursor = null;
-                    win.Close();
+                    waiter.Close();
                     return;
                 }
                 if (x[0] == "1/cm")
@@ -361,7 +361,7 @@ namespace SRM_belvevo_V2
                     Instruction("Keyword '@xunit' entry invalid!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
                     Mouse.OverrideCursor = null;
-                    win.Close();
+                    waiter.Close();
                     return;
                 }
             }
@@ -379,7 +379,7 @@ namespace SRM_belvevo_V2
                     Instruction("Keyword '@yunit:' entry missing!\nClose application and fix .sdt - file:\n '" + fullpath
                         + "'\nThen restart application.");
                     Mouse.OverrideCursor = null;
-                    win.Close();
+                    waiter.Close();
                     return;
                 }
                 // Any "@yunit:" value other than "1" triggers normalization. Writing "1" back
@@ -553,7 +553,7 @@ namespace SRM_belvevo_V2
                 }
 
                 Mouse.OverrideCursor = null;
-                win.Close();
+                waiter.Close();
                 return;
             }
 
@@ -589,7 +589,7 @@ namespace SRM_belvevo_V2
             announcer.Percentage = 25;
 
             Mouse.OverrideCursor = null;
-            win.Close();
+            waiter.Close();
 
         }
 
@@ -616,9 +616,9 @@ namespace SRM_belvevo_V2
 
             while (InterAction.GetNanostepSemaphore() == false) { };
             InterAction.SetWaitText(" Interpolating ... ");
-            Waiter win2 = new();
+            Waiter waiter = new();
             Mouse.OverrideCursor = Cursors.Wait;
-            win2.Show();
+            waiter.Show();
 
             Instruction("Proceed by clicking the 'Interpolate' - button below the 'Available spectra'-list.");
 
@@ -827,7 +827,7 @@ namespace SRM_belvevo_V2
             announcer.Percentage = 50;
 
             Mouse.OverrideCursor = null;
-            win2.Close();
+            waiter.Close();
         }
 
         private void Laser_Button_Click(object sender, EventArgs e)
@@ -855,9 +855,9 @@ namespace SRM_belvevo_V2
             }
 
             InterAction.SetWaitText(" Calculating Q-functions ... ");
-            Waiter win2 = new();
+            Waiter waiter = new();
             Mouse.OverrideCursor = Cursors.Wait;
-            win2.Show();
+            waiter.Show();
 
             double laserbw = InterAction.GetLaserBw();
             double lasermax = common_upper_x - common_lower_x;
@@ -989,7 +989,7 @@ namespace SRM_belvevo_V2
             announcer.Percentage = 75;
 
             Mouse.OverrideCursor = null;
-            win2.Close();
+            waiter.Close();
         }
 
 
@@ -1213,9 +1213,9 @@ namespace SRM_belvevo_V2
             {
 
                 InterAction.SetWaitText(" Iterating ... ");
-                Waiter win2 = new();
+                Waiter waiter = new();
                 Mouse.OverrideCursor = Cursors.Wait;
-                win2.Show();
+                waiter.Show();
 
                 WriteLog("Automatic iteration.");
 
@@ -1247,7 +1247,7 @@ namespace SRM_belvevo_V2
                         Filter_Button.IsEnabled = true;
                         center();
                         Mouse.OverrideCursor = null;
-                        win2.Close();
+                        waiter.Close();
                         return;
                     }
                 }
@@ -1281,7 +1281,7 @@ namespace SRM_belvevo_V2
                         Filter_Button.IsEnabled = true;
                         center();
                         Mouse.OverrideCursor = null;
-                        win2.Close();
+                        waiter.Close();
                         return;
                     }
                 }
@@ -1300,7 +1300,7 @@ namespace SRM_belvevo_V2
                 recenter = true;
 
                 Mouse.OverrideCursor = null;
-                win2.Close();
+                waiter.Close();
             }
             else if (recenter == true)
             {
