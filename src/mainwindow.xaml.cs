@@ -2043,7 +2043,7 @@ namespace SRM_belvevo_V2
         }
 
         //Data: Spectra:
-        public class Spectrum : List<Spectrum>
+        public class Spectrum
         {
             /// <summary>
             /// Holds one spectrum: the original points as read and, after interpolation, the values
@@ -2128,7 +2128,7 @@ namespace SRM_belvevo_V2
 
         }
 
-        public class Difference : List<Difference>
+        public class Difference
         {
             /// <summary>
             /// WhatDifference is "a-b" with zero-based spectrum indices. Difference_y is the signed
@@ -2170,7 +2170,7 @@ namespace SRM_belvevo_V2
 
         }
 
-        public class QFunction : List<QFunction>
+        public class QFunction
         {
 
             /// <summary>
