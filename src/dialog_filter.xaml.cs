@@ -16,10 +16,10 @@ namespace SRM_belvevo_V2
         {
             InitializeComponent();
 
-            double FilterDialog = InterAction.GetFilter();
+            double filter = InterAction.GetFilter();
             // en-GB is used here and when parsing, so the text keeps a '.' decimal separator
             // whatever the system locale; 12.5 shows as "12.5".
-            tbFilter.Text = FilterDialog.ToString(System.Globalization.CultureInfo.CreateSpecificCulture("en-GB"));
+            tbFilter.Text = filter.ToString(System.Globalization.CultureInfo.CreateSpecificCulture("en-GB"));
         }
 
         /// <summary>
