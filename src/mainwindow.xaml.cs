@@ -656,9 +656,9 @@ namespace SRM_belvevo_V2
             foreach (Spectrum spec in spectra)
             {
                 double xlow = common_lower_x; double xhigh = common_upper_x; double m1 = 0; double m2 = 0; double m3 = 0; double m4 = 0; double m = 0;
-                double[] yspecpoints = [];
+                double[] interpol_y = [];
                 double[] xspecpoints = spec.GetOriginal_x();
-                double[] yspecpoints_ = spec.GetOriginal_y();
+                double[] yspecpoints = spec.GetOriginal_y();
                 int position_ = xspecpoints.Length + 10;
                 // Builds the values on the grid common_lower_x, +step, ... up to common_upper_x.
                 // Each grid point gets a fourth-order Newton polynomial through the five original
@@ -680,10 +680,10 @@ namespace SRM_belvevo_V2
                         // m1..m4 are the first to fourth divided differences anchored at point
                         // j-2. The primed values are the neighbouring differences needed for the
                         // next order.
-                        m1 = (yspecpoints_[j - 2] - yspecpoints_[j - 1]) / (xspecpoints[j - 2] - xspecpoints[j - 1]);
-                        var m1p = (yspecpoints_[j - 1] - yspecpoints_[j]) / (xspecpoints[j - 1] - xspecpoints[j]);
-                        var m1pp = (yspecpoints_[j] - yspecpoints_[j + 1]) / (xspecpoints[j] - xspecpoints[j + 1]);
-                        var m1ppp = (yspecpoints_[j + 1] - yspecpoints_[j + 2]) / (xspecpoints[j + 1] - xspecpoints[j + 2]);
+                        m1 = (yspecpoints[j - 2] - yspecpoints[j - 1]) / (xspecpoints[j - 2] - xspecpoints[j - 1]);
+                        var m1p = (yspecpoints[j - 1] - yspecpoints[j]) / (xspecpoints[j - 1] - xspecpoints[j]);
+                        var m1pp = (yspecpoints[j] - yspecpoints[j + 1]) / (xspecpoints[j] - xspecpoints[j + 1]);
+                        var m1ppp = (yspecpoints[j + 1] - yspecpoints[j + 2]) / (xspecpoints[j + 1] - xspecpoints[j + 2]);
                         m2 = (m1 - m1p) / (xspecpoints[j - 2] - xspecpoints[j]);
                         var m2p = (m1p - m1pp) / (xspecpoints[j - 1] - xspecpoints[j + 1]);
                         var m2pp = (m1pp - m1ppp) / (xspecpoints[j] - xspecpoints[j + 2]);
@@ -692,7 +692,7 @@ namespace SRM_belvevo_V2
                         m4 = (m3 - m3p) / (xspecpoints[j - 2] - xspecpoints[j + 2]);
                         position_ = j;
                     }
-                    double origin = yspecpoints_[j - 2];
+                    double origin = yspecpoints[j - 2];
                     double dx1 = xlow - xspecpoints[j - 2];
                     double dx2 = xlow - xspecpoints[j - 1];
                     double dx3 = xlow - xspecpoints[j];
@@ -703,10 +703,10 @@ namespace SRM_belvevo_V2
                     {
                         m = 0;
                     }
-                    yspecpoints = new List<double>(yspecpoints) { m }.ToArray();
+                    interpol_y = new List<double>(interpol_y) { m }.ToArray();
                     xlow = xlow + nanostep;
                 }
-                spec.SetInterpol_y(yspecpoints);
+                spec.SetInterpol_y(interpol_y);
                 txtSelected.Items.Add(spec.GetFileName());
 
             }
@@ -727,10 +727,10 @@ namespace SRM_belvevo_V2
 
             foreach (Spectrum spec in spectra)
             {
-                double[] yspecpoints_ = spec.GetInterpol_y();
-                for (int i = 0; i < yspecpoints_.Length; i++)
+                double[] interpol_y = spec.GetInterpol_y();
+                for (int i = 0; i < interpol_y.Length; i++)
                 {
-                    sumspectrum[i] = sumspectrum[i] + yspecpoints_[i];
+                    sumspectrum[i] = sumspectrum[i] + interpol_y[i];
                 }
             }
 
